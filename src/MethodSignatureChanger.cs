@@ -136,7 +136,7 @@ namespace CSharpUpdater
 			// hoisted arguments do not collide.
 			var tmpVar = UniqueNameProvider.Instance.MakeName(name, argument.StartLocation.Line, argument.StartLocation.Column);
 			var expRange = new SourceRange (argument.StartLocation.AsSourcePosition(), 
-				new SourcePosition (argument.EndLocation.Line, argument.EndLocation.Column + 1));
+				new SourcePosition (argument.EndLocation.Line, argument.EndLocation.Column));
 			var update = UpdateCollector.Move (expRange, position);
 			update.InclusiveRange = false;
 			// The declaration text is inserted around the argument's original position, so it
