@@ -121,12 +121,12 @@ namespace CSharpUpdater
 			var removalStartLocation = index != 0 ? 
 				argument.PrevSibling.StartLocation.AsSourcePosition() : 
 				argument.StartLocation.AsSourcePosition();
-			// With index 0 and more than one argument, the removal runs to the end of the next
-			// non-token sibling to drop the following comma; in every other case it stops at the
+			// With index 0 and more than one argument, the removal runs to one column before the
+			// next argument to drop the following comma; in every other case it stops at the
 			// argument's end.
 			var removalEndLocation = index != 0 || index == (argumentCount - 1) ? 
 				argument.AsSourceRange().End : 
-				argument.NextNonTokenSibling().EndLocation.AsSourcePosition();
+				new SourcePosition (Inv.Arguments.ElementAt (index + 1).StartLocation.Line, Inv.Arguments.ElementAt (index + 1).StartLocation.Column - 1);
 			UpdateCollector.Remove(new SourceRange(removalStartLocation, removalEndLocation));
 		}
 

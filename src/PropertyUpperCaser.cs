@@ -1,5 +1,4 @@
 using System.Linq;
-using APIUpdater.Framework.Configuration;
 using ICSharpCode.NRefactory.CSharp;
 
 namespace CSharpUpdater

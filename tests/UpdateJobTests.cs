@@ -78,6 +78,15 @@ namespace CSharpUpdater.Tests
         }
 
         [Fact]
+        public void RemovingTheFirstArgumentDropsItsSeparatorOnly()
+        {
+            AssertUpdated(
+                new[] { "MethodSignatureChanges Shapes.Shape::Move(System.Int32,System.Int32) 0" },
+                new[] { "s.Move(1,2);", "s.Move(1, 2);" },
+                "s.Move(2);", "s.Move(2);");
+        }
+
+        [Fact]
         public void RemovingEveryArgumentLeavesAnEmptyArgumentList()
         {
             AssertUpdated(
