@@ -29,7 +29,7 @@ namespace APIUpdater.Framework.Util
             foreach (var dependency in assembly.MainModule.AssemblyReferences)
             {
                 var dependencyPath = Path.Combine(Path.GetDirectoryName(path), dependency.Name + ".dll");
-                if (File.Exists(dependencyPath))
+                if (!collected.ContainsKey(dependency.Name) && File.Exists(dependencyPath))
                     Collect(dependencyPath, collected);
             }
         }
