@@ -146,6 +146,7 @@ namespace CSharpUpdater.Tests
                 InMethod("s.Paint(1);")));
 
             Assert.Contains("Script 'Script0.cs' has compiler errors", output);
+            Assert.Contains("Warning: (1, 23) : Unexpected symbol `{'" + Environment.NewLine, output);
             Assert.Equal(InMethod("s.Draw(1);"), updated[1]);
         }
     }

@@ -108,7 +108,7 @@ namespace CSharpUpdater.Core
                     error.Region.
                         BeginLine,
                     error.Region.BeginColumn,
-                    error.Message.NormalizeForStringFormat());
+                    error.Message);
             }
         }
     }

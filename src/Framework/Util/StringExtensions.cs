@@ -8,14 +8,6 @@ namespace APIUpdater.Framework.Util
         private static readonly Regex GenericArity = new Regex(@"`\d+");
 
         /// <summary>
-        /// Doubles the braces, so the text reads as itself in a string.Format format.
-        /// </summary>
-        public static string NormalizeForStringFormat(this string self)
-        {
-            return self.Replace("{", "{{").Replace("}", "}}");
-        }
-
-        /// <summary>
         /// "Outer`1/Inner" becomes "Outer.Inner".
         /// </summary>
         public static string ILToSourceCodeName(this string self)
