@@ -38,7 +38,7 @@ namespace CSharpUpdater
                 return;
             var componentType = replacement.Target.EntityName.QualifyAsRequired(replacement.Target.Namespace, Usings, Resolver);
             UpdateCollector.Replace(nodeToReplace.AsSourceRange(), "GetComponent<" + componentType + ">()");
-            RequireAnotherPass = replacement.ForceUpdateRound;
+            RequireAnotherPass |= replacement.ForceUpdateRound;
         }
     }
 }

@@ -37,8 +37,7 @@ namespace CSharpUpdater
 
       ExpandArgumentsAsNeeded(member, mre);
       mre.Target.AcceptVisitor(new MemberReferenceRemoverVisitor(mre, UpdateCollector));
-      // Assigned, not ORed, so within this visitor the last matching removal decides the flag.
-      RequireAnotherPass = matchingCandidate.ForceUpdateRound;
+      RequireAnotherPass |= matchingCandidate.ForceUpdateRound;
     }
 
     private void ExpandArgumentsAsNeeded (IMember member, MemberReferenceExpression mre)

@@ -28,7 +28,7 @@ namespace CSharpUpdater
       var replacementName =  ReplacementFullyQualifiedNameFor(actual, replacement);
 
       UpdateCollector.Replace (replacementRange, replacementName);
-      RequireAnotherPass = replacement.ForceUpdateRound;
+      RequireAnotherPass |= replacement.ForceUpdateRound;
     }
 
     private static SourceRange ReplacementRangeFor (IMember actual, AstNode nodeToReplace, MemberReferenceReplacementConfig replacement)

@@ -65,9 +65,7 @@ namespace CSharpUpdater
 		{
 			if (!IsSimpleNameReplacement (member, replacement))
 				return false;
-			// Assigned rather than OR-ed, so the last applied replacement decides whether another
-			// pass runs.
-			RequireAnotherPass = replacement.ForceUpdateRound;
+			RequireAnotherPass |= replacement.ForceUpdateRound;
 			// When the renamed entry clashes, the entry and its neighbour are commented out and
 			// the name itself is left alone, yet true is still returned.
 			if (!CommentedOutClashingNamedExpression (namedExpression, replacement.Target.MemberName)) {
@@ -132,7 +130,7 @@ namespace CSharpUpdater
 				// Returns null when no overload matches; throws when more than one matches.
 				return type.GetMethods (candidate => SignatureMatches(candidate, methodSpec)).SingleOrDefault ();
 			}
-			context.Listener.Log(APIUpdater.Framework.Log.LogLevel.Warning, "Fail to resolve target of replacement ({0}) because type {1} could not be resolved.", methodSpec, type.FullName);
+			context.Listener.Log(APIUpdater.Framework.Log.LogLevel.Warning, "Fail to resolve target of replacement ({0}) because type {1} could not be resolved.", methodSpec, methodSpec.DeclaringType);
 			return null;
 		}
 

@@ -34,7 +34,7 @@ namespace CSharpUpdater
 			UpdateCollector.Move (target.Target.AsSourceRange (), argumentToReplace.StartLocation.AsSourcePosition());
 			UpdateCollector.Move (argumentToReplace.AsSourceRange (), target.Target.StartLocation.AsSourcePosition());
 			UpdateCollector.Replace (nodeToReplace.AsSourceRange (), replacement.Target.MemberName);
-			RequireAnotherPass = replacement.ForceUpdateRound;
+			RequireAnotherPass |= replacement.ForceUpdateRound;
 		}
 
 		protected override MethodRetargetConfig ConfigFor (MemberReferenceSpec tbf)

@@ -33,7 +33,7 @@ namespace CSharpUpdater
 			if(signatureChange == null)
 				return;
 			ProcessInvocation(invocationExpression, resolvedMethod.Name, signatureChange.Removals);
-			RequireAnotherPass = signatureChange.ForceUpdateRound;
+			RequireAnotherPass |= signatureChange.ForceUpdateRound;
 		}
 
 		public override void VisitMemberReferenceExpression (MemberReferenceExpression memberReferenceExpression)
@@ -68,15 +68,15 @@ namespace CSharpUpdater
             // The temporaries need a block to live in, so a statement that is the direct body of
             // an if, loop or similar gets braces.
             WrapStatementsInBlockIfNeeded(invocation.Target);
-			// The first matching statement kind wins, not the nearest ancestor; a null result
-			// makes the next line throw.
-			var stat = invocation.GetParent<ExpressionStatement>() ??
-				(Statement) invocation.GetParent<ReturnStatement>() ??
-					(Statement) invocation.GetParent<IfElseStatement>() ??
-						(Statement) invocation.GetParent<YieldReturnStatement>() ??
-							(Statement) invocation.GetParent<ForeachStatement>() ??
-								(Statement) invocation.GetParent<SwitchStatement>() ??
-									(Statement) invocation.GetParent<VariableDeclarationStatement>();
+			// The nearest enclosing statement of these kinds, so a call inside a lambda keeps its
+			// temporaries inside the lambda's body.
+			var stat = (Statement) invocation.Ancestors.FirstOrDefault(node => node is ExpressionStatement ||
+				node is ReturnStatement || node is IfElseStatement || node is YieldReturnStatement ||
+				node is ForeachStatement || node is SwitchStatement || node is VariableDeclarationStatement);
+			if (stat == null) {
+				context.Listener.Log(APIUpdater.Framework.Log.LogLevel.Warning, "{0} ({1}, {2}): calls to method '{3}' outside of a statement cannot be automatically updated (signature change). Please, fix this manually.", Resolver.UnresolvedFile.FileName, invocation.StartLocation.Line, invocation.StartLocation.Column, methodName);
+				return;
+			}
 			var insertLocation = stat.StartLocation.AsSourcePosition ();
 			var argumentCount = invocation.Arguments.Count;
 			// Removal indexes refer to the original argument list, because edits are only
@@ -96,8 +96,9 @@ namespace CSharpUpdater
             { 
                 stat = stat.Parent;
             }
-            // Statements already inside a block or a switch section need no braces.
-            if (stat != null) if (stat.Parent is BlockStatement || stat.Parent is SwitchSection)
+            // Statements already inside a block or a switch section need no braces, nor does a call
+            // outside of any such statement.
+            if (stat == null || stat.Parent is BlockStatement || stat.Parent is SwitchSection)
                     return;
             // The opening brace goes after the preceding sibling, such as the closing parenthesis
             // of an if condition.
@@ -187,10 +188,11 @@ namespace CSharpUpdater
 		bool HasNonSideEffect (Expression argument)
 		{
 			var resolveResult = Resolver.Resolve (argument);
-			// Only fields, constants and locals count as side-effect free; everything else,
-			// properties included, is hoisted.
+			// Only fields not read from a call's result, constants and locals count as side-effect
+			// free; everything else, properties included, is hoisted.
 			if (resolveResult is MemberResolveResult)
-				return ((MemberResolveResult)resolveResult).Member.MemberDefinition.SymbolKind == SymbolKind.Field;		
+				return ((MemberResolveResult)resolveResult).Member.MemberDefinition.SymbolKind == SymbolKind.Field &&
+					!(((MemberResolveResult)resolveResult).TargetResult is InvocationResolveResult);
 			return resolveResult is ConstantResolveResult || resolveResult is LocalResolveResult;
 		}
 	}

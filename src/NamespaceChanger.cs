@@ -115,8 +115,7 @@ namespace CSharpUpdater
 
             movedFromNamespaces.Add(nsc.Config.Source.Namespace);
 
-            // Each move overwrites this value, so the last moved type's setting wins.
-            RequireAnotherPass = nsc.Config.ForceUpdateRound;
+            RequireAnotherPass |= nsc.Config.ForceUpdateRound;
             context.State |= APIUpdaterState.SourceChanged;
         }
 

@@ -36,7 +36,7 @@ namespace CSharpUpdater
             if (casingFix == null)
                 return;
             UpdateCollector.Replace(name.AsSourceRange(), char.ToUpperInvariant(name.Name[0]) + name.Name.Substring(1));
-            RequireAnotherPass = casingFix.ForceUpdateRound;
+            RequireAnotherPass |= casingFix.ForceUpdateRound;
         }
     }
 }

@@ -61,10 +61,10 @@ namespace CSharpUpdater
             if (typeResolveResult == null || typeResolveResult.Type.Kind == TypeKind.Unknown)
                 return false;
 
-            // Only a type definition is expected here after the Unknown check; other type kinds
-            // would make this cast throw.
-            var entityDeclaration = (ITypeDefinition)typeResolveResult.Type;
-            return ContainsAttribute<ObsoleteAttribute>(entityDeclaration.Attributes);
+            // A constructed generic type is checked through its definition; arrays and type
+            // parameters have none and count as not obsolete.
+            var entityDeclaration = typeResolveResult.Type.GetDefinition();
+            return entityDeclaration != null && ContainsAttribute<ObsoleteAttribute>(entityDeclaration.Attributes);
         }
 
         private static bool ContainsAttribute<T>(System.Collections.Generic.IEnumerable<IAttribute> attributes)

@@ -38,7 +38,7 @@ namespace CSharpUpdater
             }
             UpdateResolvedComponentType(invocationExpression, resolvedComponentType);
             // Set only after a successful type edit, so further passes see the generic form.
-            RequireAnotherPass = replacerConfig.ForceUpdateRound;
+            RequireAnotherPass |= replacerConfig.ForceUpdateRound;
         }
 
         private void UpdateResolvedComponentType(InvocationExpression invocationExpression, IType resolvedComponentType)

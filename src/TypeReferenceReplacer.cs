@@ -60,9 +60,7 @@ namespace CSharpUpdater
             // Each visited node that resolves to a matching type is replaced by its own source
             // range, so nested nodes can produce overlapping edits.
             UpdateCollector.Replace(node.AsSourceRange(), replacementTypeName);
-            // The last matching replacement in a pass decides this flag, since each match
-            // overwrites it.
-            RequireAnotherPass = replacementType.ForceUpdateRound;
+            RequireAnotherPass |= replacementType.ForceUpdateRound;
         }
     }
 }

@@ -16,8 +16,8 @@ namespace CSharpUpdater.Tests
                     "MemberReferencesToReplace Shapes.Shape::Create() -> Shapes.Factory::*()",
                     "MemberReferencesToReplace Shapes.Shape::size -> Shapes.Shape::GetSize()"
                 },
-                new[] { "s.Paint(1);", "Shape.Create();", "int n = s.size;" },
-                "s.Draw(1);", "Factory.Create();", "int n = s.GetSize();");
+                new[] { "s.Paint(1);", "Shape.Create();", "int n = s.size;", "System.Collections.Generic.List<int>.Create();" },
+                "s.Draw(1);", "Factory.Create();", "int n = s.GetSize();", "System.Collections.Generic.List<int>.Create();");
         }
 
         [Fact]
@@ -72,9 +72,11 @@ namespace CSharpUpdater.Tests
         public void RemovedArgumentsKeepTheirSideEffectsBeforeTheStatement()
         {
             AssertUpdated(
-                new[] { "MethodSignatureChanges Shapes.Shape::Move(System.Int32,System.Int32) 1" },
-                new[] { "s.Move(1, 2);", "s.Move(1, Next());", "if (s != null) s.Move(1, Next());", "s.Move(3);" },
-                "s.Move(1);", "var Move_9_19 = Next(); s.Move(1);", "if (s != null) { var Move_10_34 = Next(); s.Move(1); }", "s.Move(3);");
+                new[] { "MethodSignatureChanges Shapes.Shape::Move(System.Int32,System.Int32) 1", "MethodSignatureChanges System.Math::Max(System.Int32,System.Int32) 1" },
+                new[] { "s.Move(1, 2);", "s.Move(1, Next());", "if (s != null) s.Move(1, Next());", "s.Move(3);",
+                        "System.Func<int> f = null; f = () => { return System.Math.Max(1, Next()); };", "while (System.Math.Max(1, Next()) > 0) {}" },
+                "s.Move(1);", "var Move_9_19 = Next(); s.Move(1);", "if (s != null) { var Move_10_34 = Next(); s.Move(1); }", "s.Move(3);",
+                "System.Func<int> f = null; f = () => { var Max_12_74 = Next(); return System.Math.Max(1); };", "while (System.Math.Max(1, Next()) > 0) {}");
         }
 
         [Fact]
@@ -123,17 +125,36 @@ namespace CSharpUpdater.Tests
                 "go.Name = Name;");
         }
 
-        [Fact]
-        public void ForceUpdateRoundAppliesTheRulesAgainOnTheUpdatedScript()
+        /// <summary>
+        /// The rule that forces another round matches first; a later match of a rule that forces
+        /// none does not cancel that round.
+        /// </summary>
+        [Theory]
+        [InlineData(new[] { "MemberReferencesToReplace Shapes.Shape::Paint(System.Int32) -> Shapes.Shape::Draw(System.Int32) ForceUpdateRound",
+                            "MemberReferencesToReplace Shapes.Shape::Draw(System.Int32) -> Shapes.Shape::Render(System.Int32)" },
+                    new[] { "s.Paint(1);", "s.Draw(2);" }, new[] { "s.Render(1);", "s.Render(2);" })]
+        [InlineData(new[] { "MemberReferencesToReplace Shapes.Shape::Create() -> Shapes.Factory::*() ForceUpdateRound",
+                            "MemberReferencesToReplace Shapes.Factory::Create() -> Shapes.Canvas::*()" },
+                    new[] { "Shape.Create();", "Factory.Create();" }, new[] { "Canvas.Create();", "Canvas.Create();" })]
+        [InlineData(new[] { "MethodRetargets Shapes.Shape::AttachTo(Shapes.Canvas) -> Shapes.Canvas::Add(Shapes.Shape) 0 ForceUpdateRound",
+                            "MethodRetargets Shapes.Canvas::Add(Shapes.Shape) -> Shapes.Shape::Join(Shapes.Canvas) 0" },
+                    new[] { "s.AttachTo(canvas);", "canvas.Add(s);" }, new[] { "s.Join(canvas);", "s.Join(canvas);" })]
+        [InlineData(new[] { "TypesToReplace Shapes.Square -> Shapes.Rectangle ForceUpdateRound", "TypesToReplace Shapes.Rectangle -> Shapes.Canvas" },
+                    new[] { "Square q = null;", "Rectangle r = null;" }, new[] { "Canvas q = null;", "Canvas r = null;" })]
+        [InlineData(new[] { "MoveToNamespace Shapes.Circle -> Shapes.Round ForceUpdateRound", "MoveToNamespace Shapes.Legacy -> Old",
+                            "TypesToReplace Shapes.Round.Circle -> Shapes.Square" },
+                    new[] { "Circle c = null;", "Legacy l = null;" }, new[] { "Square c = null;", "Old.Legacy l = null;" })]
+        [InlineData(new[] { "StringBasedMethodsToReplace UnityEngine.GameObject::AddComponent(System.String) ForceUpdateRound",
+                            "StringBasedMethodsToReplace Shapes.Canvas::Add(System.String)",
+                            "MemberReferencesToReplace UnityEngine.GameObject::AddComponent() -> UnityEngine.GameObject::GetComponent()" },
+                    new[] { "go.AddComponent(\"Rigidbody\");", "canvas.Add(\"Rigidbody\");" },
+                    new[] { "go.GetComponent<Rigidbody>();", "canvas.Add<Rigidbody>();" })]
+        [InlineData(new[] { "MethodSignatureChanges Shapes.Shape::Move(System.Int32,System.Int32) 1 ForceUpdateRound",
+                            "MethodSignatureChanges Shapes.Shape::Move(System.Int32) 0" },
+                    new[] { "s.Move(1, 2);", "s.Move(3);" }, new[] { "s.Move();", "s.Move();" })]
+        public void ForceUpdateRoundAppliesTheRulesAgainOnTheUpdatedScript(string[] rules, string[] before, string[] after)
         {
-            AssertUpdated(
-                new[]
-                {
-                    "MemberReferencesToReplace Shapes.Shape::Paint(System.Int32) -> Shapes.Shape::Draw(System.Int32) ForceUpdateRound",
-                    "MemberReferencesToReplace Shapes.Shape::Draw(System.Int32) -> Shapes.Shape::Render(System.Int32)"
-                },
-                new[] { "s.Paint(1);" },
-                "s.Render(1);");
+            AssertUpdated(rules, before, after);
         }
 
         [Fact]

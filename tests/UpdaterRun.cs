@@ -18,7 +18,7 @@ namespace CSharpUpdater.Tests
         public const string Api = @"
 namespace Shapes
 {
-    public class Canvas { public void Add(Shape shape) {} }
+    public class Canvas { public void Add(Shape shape) {} public void Add(string shape) {} }
     public class Factory { public static Shape Create() { return null; } }
     public class Square {}
     public class Rectangle {}
