@@ -68,11 +68,9 @@ namespace CSharpUpdater
             // The temporaries need a block to live in, so a statement that is the direct body of
             // an if, loop or similar gets braces.
             WrapStatementsInBlockIfNeeded(invocation.Target);
-			// The nearest enclosing statement of these kinds, so a call inside a lambda keeps its
+			// The nearest enclosing statement that can hold temporaries, so a call inside a lambda keeps its
 			// temporaries inside the lambda's body.
-			var stat = (Statement) invocation.Ancestors.FirstOrDefault(node => node is ExpressionStatement ||
-				node is ReturnStatement || node is IfElseStatement || node is YieldReturnStatement ||
-				node is ForeachStatement || node is SwitchStatement || node is VariableDeclarationStatement);
+			var stat = (Statement) invocation.Ancestors.FirstOrDefault(IsStatementForTemporaries);
 			if (stat == null) {
 				context.Listener.Log(APIUpdater.Framework.Log.LogLevel.Warning, "{0} ({1}, {2}): calls to method '{3}' outside of a statement cannot be automatically updated (signature change). Please, fix this manually.", Resolver.UnresolvedFile.FileName, invocation.StartLocation.Line, invocation.StartLocation.Column, methodName);
 				return;
@@ -90,9 +88,7 @@ namespace CSharpUpdater
       private void WrapStatementsInBlockIfNeeded(AstNode mre)
         { 
             AstNode stat = mre;
-            while (stat != null && !((stat is ExpressionStatement) || (stat is VariableDeclarationStatement) ||
-                                    (stat is IfElseStatement) || (stat is ReturnStatement) || (stat is ForeachStatement) ||
-                                    (stat is SwitchStatement) || (stat is YieldReturnStatement))) 
+            while (stat != null && !IsStatementForTemporaries(stat)) 
             { 
                 stat = stat.Parent;
             }
@@ -105,6 +101,13 @@ namespace CSharpUpdater
             UpdateCollector.Insert(stat.PrevSibling.EndLocation.AsSourcePosition(), " {");
             UpdateCollector.Insert(stat.EndLocation.AsSourcePosition(), " }");
             
+        }
+
+        static bool IsStatementForTemporaries(AstNode stat)
+        {
+            return (stat is ExpressionStatement) || (stat is VariableDeclarationStatement) ||
+                   (stat is IfElseStatement) || (stat is ReturnStatement) || (stat is ForeachStatement) ||
+                   (stat is SwitchStatement) || (stat is YieldReturnStatement);
         }
 
 		private void RemoveArgument (SourcePosition insertLocation, Expression argument, int argumentCount, int index, string name)
