@@ -191,11 +191,15 @@ namespace CSharpUpdater
 		bool HasNonSideEffect (Expression argument)
 		{
 			var resolveResult = Resolver.Resolve (argument);
-			// Only fields not read from a call's result, constants and locals count as side-effect
-			// free; everything else, properties included, is hoisted.
+			// A field read through other fields is judged by the first of its targets that is no field, so a field
+			// read from a call's or a property's result is hoisted too.
+			while (resolveResult is MemberResolveResult && ((MemberResolveResult)resolveResult).Member.MemberDefinition.SymbolKind == SymbolKind.Field &&
+				((MemberResolveResult)resolveResult).TargetResult is MemberResolveResult)
+				resolveResult = ((MemberResolveResult)resolveResult).TargetResult;
+			// Only fields, constants and locals count as side-effect free; everything else,
+			// properties included, is hoisted.
 			if (resolveResult is MemberResolveResult)
-				return ((MemberResolveResult)resolveResult).Member.MemberDefinition.SymbolKind == SymbolKind.Field &&
-					!(((MemberResolveResult)resolveResult).TargetResult is InvocationResolveResult);
+				return ((MemberResolveResult)resolveResult).Member.MemberDefinition.SymbolKind == SymbolKind.Field;		
 			return resolveResult is ConstantResolveResult || resolveResult is LocalResolveResult;
 		}
 	}
