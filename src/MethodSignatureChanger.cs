@@ -69,13 +69,13 @@ namespace CSharpUpdater
             // an if, loop or similar gets braces.
             WrapStatementsInBlockIfNeeded(invocation.Target);
 			// The nearest enclosing statement that can hold temporaries, so a call inside a lambda keeps its
-			// temporaries inside the lambda's body.
-			var stat = (Statement) invocation.Ancestors.FirstOrDefault(IsStatementForTemporaries);
-			if (stat == null) {
+			// temporaries inside the lambda's body; a lambda with an expression body has none.
+			var stat = (Statement) invocation.Ancestors.TakeWhile(node => !(node is LambdaExpression)).FirstOrDefault(IsStatementForTemporaries);
+			if (stat == null && !removals.All(index => HasNonSideEffect(invocation.Arguments.ElementAt(index)))) {
 				context.Listener.Log(APIUpdater.Framework.Log.LogLevel.Warning, "{0} ({1}, {2}): calls to method '{3}' outside of a statement cannot be automatically updated (signature change). Please, fix this manually.", Resolver.UnresolvedFile.FileName, invocation.StartLocation.Line, invocation.StartLocation.Column, methodName);
 				return;
 			}
-			var insertLocation = stat.StartLocation.AsSourcePosition ();
+			var insertLocation = stat == null ? default(SourcePosition) : stat.StartLocation.AsSourcePosition ();
 			var argumentCount = invocation.Arguments.Count;
 			// Removal indexes refer to the original argument list, because edits are only
 			// collected here and applied later.

@@ -63,9 +63,9 @@ namespace CSharpUpdater.Tests
         public void RemovedCallsKeepTheSideEffectsOfTheirTarget()
         {
             AssertUpdated(
-                new[] { "MemberReferencesToRemove Shapes.*::Refresh()" },
-                new[] { "s.Refresh();", "new Shape().Refresh();" },
-                ";", "var Refresh_9_9 = new Shape();");
+                new[] { "MemberReferencesToRemove Shapes.*::Refresh()", "MemberReferencesToRemove Shapes.Shape::Move(System.Int32,System.Int32)" },
+                new[] { "s.Refresh();", "new Shape().Refresh();", "s.Move(1, Next());" },
+                ";", "var Refresh_9_9 = new Shape();", "var Move_10_16 = 1; var Move_10_19 =  Next();");
         }
 
         [Fact]
@@ -74,9 +74,11 @@ namespace CSharpUpdater.Tests
             AssertUpdated(
                 new[] { "MethodSignatureChanges Shapes.Shape::Move(System.Int32,System.Int32) 1", "MethodSignatureChanges System.Math::Max(System.Int32,System.Int32) 1" },
                 new[] { "s.Move(1, 2);", "s.Move(1, Next());", "if (s != null) s.Move(1, Next());", "s.Move(3);",
-                        "System.Func<int> f = null; f = () => { return System.Math.Max(1, Next()); };", "while (System.Math.Max(1, Next()) > 0) {}" },
+                        "System.Func<int> f = null; f = () => { return System.Math.Max(1, Next()); };", "while (System.Math.Max(1, Next()) > 0) {}",
+                        "f = () => System.Math.Max(1, Next());", "f = () => System.Math.Max(1, 2);" },
                 "s.Move(1);", "var Move_9_19 = Next(); s.Move(1);", "if (s != null) { var Move_10_34 = Next(); s.Move(1); }", "s.Move(3);",
-                "System.Func<int> f = null; f = () => { var Max_12_74 = Next(); return System.Math.Max(1); };", "while (System.Math.Max(1, Next()) > 0) {}");
+                "System.Func<int> f = null; f = () => { var Max_12_74 = Next(); return System.Math.Max(1); };", "while (System.Math.Max(1, Next()) > 0) {}",
+                "f = () => System.Math.Max(1, Next());", "f = () => System.Math.Max(1);");
         }
 
         [Fact]
